@@ -62,28 +62,28 @@ internal partial class Module1
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern uint BitScanReverseA(uint p0);
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern void* malloc(ulong p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	internal unsafe static extern sbyte* strrchr(sbyte* p0, int p1);
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	internal unsafe static extern ulong fread(void* p0, ulong p1, ulong p2, _iobuf* p3);
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void free(void* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern ulong fwrite(void* p0, ulong p1, ulong p2, _iobuf* p3);
 
@@ -92,18 +92,18 @@ internal partial class Module1
 	internal unsafe static extern void delete(void* p0, ulong p1);
 
 	[SuppressUnmanagedCodeSecurity]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern int fseek(_iobuf* p0, int p1, int p2);
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	internal unsafe static extern int fclose(_iobuf* p0);
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	internal unsafe static extern message_error* GetMessageError();
 
 	[SuppressUnmanagedCodeSecurity]
@@ -128,115 +128,116 @@ internal partial class Module1
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	internal unsafe static extern void _CxxThrowException(void* p0, _s__ThrowInfo* p1);
 
 	[SuppressUnmanagedCodeSecurity]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern void __std_exception_copy(__std_exception_data* p0, __std_exception_data* p1);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern int tolower(int p0);
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void ReadInfile(mem_infile* p0, byte* p1, ulong p2);
 
 	[SuppressUnmanagedCodeSecurity]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern mem_outfile* CreateOutfile(mem_outfile* p0);
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void CloseOutfile(mem_outfile* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	internal unsafe static extern void SetOutfileBuffer(mem_outfile* p0, ulong p1, [MarshalAs(UnmanagedType.U1)] bool p2);
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern point* GetImageSize(param_siz* p0, point* p1);
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	internal unsafe static extern point* GetImageOffset(param_siz* p0, point* p1);
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern uint GetComponentCount(param_siz* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	internal unsafe static extern uint GetComponentDepth(param_siz* p0, uint p1);
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static extern bool IsComponentSigned(param_siz* p0, uint p1);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern codestream* CreateCodestream(codestream* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	internal unsafe static extern void DestroyCodestream(codestream* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern line_buf* PullLine(codestream* p0, line_buf* p1, uint* p2);
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	internal unsafe static extern void ReadHeaderFrom(codestream* p0, infile_base* p1);
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void SetTileCount(codestream* p0, uint p1, uint p2);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	internal unsafe static extern void StartCodestream(codestream* p0);
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern line_buf* PushLine(codestream* p0, uint* p1);
 
 	[SuppressUnmanagedCodeSecurity]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern void FinishCodestream(codestream* p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	internal unsafe static extern param_siz* GetSizeParams(codestream* p0, param_siz* p1);
 
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	internal unsafe static extern void* Allocate(ulong p0);
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern void __std_exception_destroy(__std_exception_data* p0);
@@ -246,78 +247,78 @@ internal partial class Module1
 	internal static extern uint BitScanReverseE(uint p0);
 
 	[SuppressUnmanagedCodeSecurity]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern void SetImageOffset(param_siz* p0, point p1);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void SetComponentDepth(param_siz* p0, uint p1);
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void SetComponentSubsampling(param_siz* p0, uint p1, point* p2, uint p3, [MarshalAs(UnmanagedType.U1)] bool p4);
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	internal unsafe static extern void SetPlanarMode(codestream* p0, [MarshalAs(UnmanagedType.U1)] bool p1);
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	internal unsafe static extern void SetOutputPath(codestream* p0, sbyte* p1);
 
 	[SuppressUnmanagedCodeSecurity]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern void SetCodestreamFlags(codestream* p0, [MarshalAs(UnmanagedType.U1)] bool p1, [MarshalAs(UnmanagedType.U1)] bool p2);
 
 	[SuppressUnmanagedCodeSecurity]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern void SetRelaxedMode(codestream* p0, [MarshalAs(UnmanagedType.U1)] bool p1);
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern void WriteComments(codestream* p0, outfile_base* p1, comment_exchange* p2, uint p3);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void FlushCodestream(codestream* p0);
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	internal unsafe static extern param_cod* GetCodingParams(codestream* p0, param_cod* p1);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void SetDecompositionLevels(param_cod* p0, uint p1);
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	internal unsafe static extern void SetBlockDimensions(param_cod* p0, uint p1, uint p2);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void SetProgressionOrder(param_cod* p0, sbyte* p1);
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern void SetReversible(param_cod* p0, [MarshalAs(UnmanagedType.U1)] bool p1);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	internal unsafe static extern void SetTransform(param_cod* p0, [MarshalAs(UnmanagedType.U1)] bool p1);
 
 	[SuppressUnmanagedCodeSecurity]
@@ -325,22 +326,22 @@ internal partial class Module1
 	internal static extern uint BitScanReverseF(uint p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	internal unsafe static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS* p0);
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern void** __current_exception_context();
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal static extern void terminate();
 
 	[SuppressUnmanagedCodeSecurity]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal unsafe static extern void** __current_exception();
 
@@ -350,16 +351,16 @@ internal partial class Module1
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	internal static extern void _cexit();
 
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal static extern void Sleep(uint p0);
 
 	[SuppressUnmanagedCodeSecurity]
-	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
+	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	internal static extern void abort();
 
@@ -391,6 +392,7 @@ internal partial class Module1
 		dh = 31u - BitScanReverseD(64u);
 	}
 
+	[UnmanagedCallersOnly(EntryPoint = "Decompress")]
 	internal unsafe static byte* Decompress(OpenJPHWrapper* wrapper, byte* compressedData, ulong dataSize, sbyte* photometricInterpretation, uint planarConfig, ulong* decompressedSize)
 	{
 		return jg(wrapper, compressedData, dataSize, photometricInterpretation, planarConfig, decompressedSize);
@@ -405,6 +407,7 @@ internal partial class Module1
 	{
 	}
 
+	[UnmanagedCallersOnly(EntryPoint = "Compress")]
 	internal unsafe static byte* Compress(OpenJPHWrapper* wrapper, byte* uncompressedData, ulong dataSize, sbyte* photometricInterpretation, uint width, uint height, uint bitDepth, uint isSigned, uint planarConfig, ulong* compressedSize)
 	{
 		return jy(wrapper, uncompressedData, dataSize, photometricInterpretation, width, height, bitDepth, isSigned, planarConfig, compressedSize);
@@ -415,6 +418,7 @@ internal partial class Module1
 		gg = 31u - BitScanReverseF(64u);
 	}
 
+	[UnmanagedCallersOnly(EntryPoint = "Create")]
 	internal unsafe static void* Create()
 	{
 		return Allocate(1uL);
