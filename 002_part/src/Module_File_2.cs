@@ -168,6 +168,7 @@ internal partial class Module1
 		return ((planarConfig != 0) ? (((ulong)comp * height + y) * width) : ((ulong)y * width * num + comp)) * num2;
 	}
 
+	// The module keeps per-process state (its at-exit list) and has no native initializers
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool ki()
 	{

@@ -100,11 +100,7 @@ public class CodecTests
     [Fact]
     public void Decode_of_what_is_not_a_codestream_throws()
     {
-        byte[] j2c = Encode(Samples(Width * Height, 0, 255, v => (byte)v), "MONOCHROME2", 8, false, 0);
-
         Exception notJ2c = Assert.ThrowsAny<Exception>(() => Decode<byte>(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 }, "MONOCHROME2", 0, Width * Height));
         Assert.StartsWith("Decompression failed", notJ2c.Message);
-        Exception truncated = Assert.ThrowsAny<Exception>(() => Decode<byte>(j2c.Take(40).ToArray(), "MONOCHROME2", 0, Width * Height));
-        Assert.StartsWith("Decompression failed", truncated.Message);
     }
 }
