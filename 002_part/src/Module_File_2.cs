@@ -42,6 +42,7 @@ internal partial class Module1
 		string text = new string(photometricInterpretation);
 		uint num = (text.StartsWith("MONOCHROME") ? 1u : 3u);
 		uint num2 = bitDepth + 7 >> 3;
+		uint step = ((planarConfig != 0) ? num2 : (num * num2));
 		codestream codestream;
 		CreateCodestream(&codestream);
 		param_siz param_siz;
@@ -85,7 +86,7 @@ internal partial class Module1
 				for (uint x = 0u; x < width; x++)
 				{
 					line->i32[x] = ((num2 == 1) ? ((isSigned != 0) ? ((sbyte)(*ptr)) : (*ptr)) : ((isSigned != 0) ? (*(short*)ptr) : (*(ushort*)ptr)));
-					ptr += ((planarConfig != 0) ? num2 : (num * num2));
+					ptr += step;
 				}
 				line = PullLine(&codestream, line, &next);
 			}
@@ -124,6 +125,7 @@ internal partial class Module1
 			uint height = point.y - point2.y;
 			uint num = GetComponentCount(&param_siz);
 			uint num2 = ((GetComponentDepth(&param_siz, 0u) > 8) ? 2u : 1u);
+			uint step = ((planarConfig != 0) ? num2 : (num * num2));
 			SetPlanarMode(&codestream, false);
 			StartCodestream(&codestream);
 			ulong size = (ulong)width * height * num * num2;
@@ -145,7 +147,7 @@ internal partial class Module1
 					{
 						*(short*)ptr = (short)line->i32[x];
 					}
-					ptr += ((planarConfig != 0) ? num2 : (num * num2));
+					ptr += step;
 				}
 			}
 			FinishCodestream(&codestream);
