@@ -1,94 +1,60 @@
 using System;
-using System.Runtime.InteropServices;
-using System.Threading;
 using ojph;
 
 internal partial class Module1
 {
-	internal static uint bc;
-
-	internal static uint cr;
-
-	internal static uint ct;
-
-	internal static uint dh;
-
-	internal static uint ez;
-
-	internal static uint gg;
-
-	internal static bool gp;
-
-	internal static bool gr;
-
-	internal static int gs;
-
-	internal static bool gu;
-
-	internal static bool gx;
-
-	internal unsafe static delegate*<void>* hj;
-
-	internal unsafe static delegate*<void>* hn;
-
-	internal static ulong hk;
-
-	internal static uint __scrt_native_dllmain_reason;
-
-	internal static __scrt_native_startup_state __scrt_current_native_startup_state;
-
-	internal unsafe static byte* jy(OpenJPHWrapper* wrapper, byte* uncompressedData, ulong dataSize, sbyte* photometricInterpretation, uint width, uint height, uint bitDepth, uint isSigned, uint planarConfig, ulong* compressedSize)
+	internal unsafe static byte* Encode(OpenJPHWrapper* wrapper, byte* uncompressedData, ulong dataSize, sbyte* photometricInterpretation, uint width, uint height, uint bitDepth, uint isSigned, uint planarConfig, ulong* compressedSize)
 	{
-		string text = new string(photometricInterpretation);
-		uint num = (text.StartsWith("MONOCHROME") ? 1u : 3u);
-		uint num2 = bitDepth + 7 >> 3;
-		uint step = ((planarConfig != 0) ? num2 : (num * num2));
+		string photometric = new string(photometricInterpretation);
+		uint comps = (photometric.StartsWith("MONOCHROME") ? 1u : 3u);
+		uint bytes = bitDepth + 7 >> 3;
+		uint step = ((planarConfig != 0) ? bytes : (comps * bytes));
 		codestream codestream;
 		CreateCodestream(&codestream);
 		param_siz param_siz;
 		GetSizeParams(&codestream, &param_siz);
-		point point = default(point);
-		point.x = width;
-		point.y = height;
-		SetImageOffset(&param_siz, point);
-		SetComponentDepth(&param_siz, num);
-		point point2 = default(point);
-		point2.x = 1u;
-		point2.y = 1u;
-		for (uint i = 0u; i < num; i++)
+		point extent = default(point);
+		extent.x = width;
+		extent.y = height;
+		SetImageExtent(&param_siz, extent);
+		SetComponentCount(&param_siz, comps);
+		point subsampling = default(point);
+		subsampling.x = 1u;
+		subsampling.y = 1u;
+		for (uint i = 0u; i < comps; i++)
 		{
-			SetComponentSubsampling(&param_siz, i, &point2, bitDepth, isSigned != 0);
+			SetComponentSubsampling(&param_siz, i, &subsampling, bitDepth, isSigned != 0);
 		}
 		param_cod param_cod;
 		GetCodingParams(&codestream, &param_cod);
 		// OpenJPH 0.9 loses data when a level splits a side of one sample
-		uint num3 = 5u;
-		while (num3 != 0 && Math.Min(width, height) - 1 >> (int)(num3 - 1) == 0)
+		uint levels = 5u;
+		while (levels != 0 && Math.Min(width, height) - 1 >> (int)(levels - 1) == 0)
 		{
-			num3--;
+			levels--;
 		}
-		SetDecompositionLevels(&param_cod, num3);
+		SetDecompositionLevels(&param_cod, levels);
 		SetReversible(&param_cod, true);
-		SetTransform(&param_cod, text == "RGB");
+		SetTransform(&param_cod, photometric == "RGB");
 		SetPlanarMode(&codestream, false);
 		mem_outfile mem_outfile;
 		CreateOutfile(&mem_outfile);
 		SetOutfileBuffer(&mem_outfile, 65536uL, false);
-		WriteComments(&codestream, (outfile_base*)(&mem_outfile), null, 0u);
+		WriteHeaders(&codestream, (outfile_base*)(&mem_outfile), null, 0u);
 		byte* result = null;
 		if (GetMessageError() == null)
 		{
 			uint next = 0u;
-			line_buf* line = PullLine(&codestream, null, &next);
-			for (uint y = 0u; y < height * num && line != null; y++)
+			line_buf* line = ExchangeLine(&codestream, null, &next);
+			for (uint y = 0u; y < height * comps && line != null; y++)
 			{
-				byte* ptr = uncompressedData + RowOffset(planarConfig, num, next, y / num, width, height, num2);
+				byte* ptr = uncompressedData + RowOffset(planarConfig, comps, next, y / comps, width, height, bytes);
 				for (uint x = 0u; x < width; x++)
 				{
-					line->i32[x] = ((num2 == 1) ? ((isSigned != 0) ? ((sbyte)(*ptr)) : (*ptr)) : ((isSigned != 0) ? (*(short*)ptr) : (*(ushort*)ptr)));
+					line->i32[x] = ((bytes == 1) ? ((isSigned != 0) ? ((sbyte)(*ptr)) : (*ptr)) : ((isSigned != 0) ? (*(short*)ptr) : (*(ushort*)ptr)));
 					ptr += step;
 				}
-				line = PullLine(&codestream, line, &next);
+				line = ExchangeLine(&codestream, line, &next);
 			}
 			FlushCodestream(&codestream);
 			if (GetMessageError() == null)
@@ -105,7 +71,7 @@ internal partial class Module1
 		return result;
 	}
 
-	internal unsafe static byte* jg(OpenJPHWrapper* wrapper, byte* compressedData, ulong dataSize, sbyte* photometricInterpretation, uint planarConfig, ulong* decompressedSize)
+	internal unsafe static byte* Decode(OpenJPHWrapper* wrapper, byte* compressedData, ulong dataSize, sbyte* photometricInterpretation, uint planarConfig, ulong* decompressedSize)
 	{
 		mem_infile mem_infile;
 		ReadInfile(&mem_infile, compressedData, dataSize);
@@ -117,29 +83,29 @@ internal partial class Module1
 		{
 			param_siz param_siz;
 			GetSizeParams(&codestream, &param_siz);
-			point point;
-			GetImageSize(&param_siz, &point);
-			point point2;
-			GetImageOffset(&param_siz, &point2);
-			uint width = point.x - point2.x;
-			uint height = point.y - point2.y;
-			uint num = GetComponentCount(&param_siz);
-			uint num2 = ((GetComponentDepth(&param_siz, 0u) > 8) ? 2u : 1u);
-			uint step = ((planarConfig != 0) ? num2 : (num * num2));
+			point extent;
+			GetImageExtent(&param_siz, &extent);
+			point offset;
+			GetImageOffset(&param_siz, &offset);
+			uint width = extent.x - offset.x;
+			uint height = extent.y - offset.y;
+			uint comps = GetComponentCount(&param_siz);
+			uint bytes = ((GetComponentDepth(&param_siz, 0u) > 8) ? 2u : 1u);
+			uint step = ((planarConfig != 0) ? bytes : (comps * bytes));
 			SetPlanarMode(&codestream, false);
 			StartCodestream(&codestream);
-			ulong size = (ulong)width * height * num * num2;
+			ulong size = (ulong)width * height * comps * bytes;
 			result = (byte*)malloc(size);
-			bool flag = GetMessageError() == null;
-			for (uint y = 0u; y < height * num && flag; y++)
+			bool ok = GetMessageError() == null;
+			for (uint y = 0u; y < height * comps && ok; y++)
 			{
 				uint comp = 0u;
-				line_buf* line = PushLine(&codestream, &comp);
-				flag = line != null;
-				byte* ptr = result + RowOffset(planarConfig, num, comp, y / num, width, height, num2);
-				for (uint x = 0u; x < width && flag; x++)
+				line_buf* line = PullLine(&codestream, &comp);
+				ok = line != null;
+				byte* ptr = result + RowOffset(planarConfig, comps, comp, y / comps, width, height, bytes);
+				for (uint x = 0u; x < width && ok; x++)
 				{
-					if (num2 == 1)
+					if (bytes == 1)
 					{
 						*ptr = (byte)line->i32[x];
 					}
@@ -151,7 +117,7 @@ internal partial class Module1
 				}
 			}
 			FinishCodestream(&codestream);
-			if (flag && GetMessageError() == null)
+			if (ok && GetMessageError() == null)
 			{
 				*decompressedSize = size;
 			}
@@ -165,88 +131,8 @@ internal partial class Module1
 		return result;
 	}
 
-	internal static ulong RowOffset(uint planarConfig, uint num, uint comp, uint y, uint width, uint height, uint num2)
+	internal static ulong RowOffset(uint planarConfig, uint comps, uint comp, uint y, uint width, uint height, uint bytes)
 	{
-		return ((planarConfig != 0) ? (((ulong)comp * height + y) * width) : ((ulong)y * width * num + comp)) * num2;
-	}
-
-	// The module keeps per-process state (its at-exit list) and has no native initializers
-	[return: MarshalAs(UnmanagedType.U1)]
-	internal static bool ki()
-	{
-		return true;
-	}
-
-	[return: MarshalAs(UnmanagedType.U1)]
-	internal static bool kj()
-	{
-		return false;
-	}
-
-	internal static void km()
-	{
-		if (ShouldSkipShutdown())
-		{
-			_initatexit_m();
-			gr = true;
-		}
-	}
-
-	internal unsafe static void la(LanguageSupport* s)
-	{
-		InitAppDomainOrFail(s);
-		_initatexit_app_domain();
-		RegisterUnloadEventsOrFail(s);
-		UnloadRequested = 1;
-	}
-
-	internal unsafe static void ld()
-	{
-		RunExitCallbackAndReset(null);
-	}
-
-	internal unsafe static void lp(object value)
-	{
-		HandleSlot = GCHandle.ToIntPtr(GCHandle.Alloc(value)).ToPointer();
-		Monitor.Enter(value);
-	}
-
-	internal static object lq()
-	{
-		return GetModuleHandleValue();
-	}
-
-	internal unsafe static void lr()
-	{
-		GCHandle handle = GCHandle.FromIntPtr(new IntPtr(HandleSlot));
-		Monitor.Exit(handle.Target);
-		handle.Free();
-		HandleSlot = null;
-	}
-
-	internal unsafe static void RunExitList(delegate*<void>* begin, delegate*<void>* end)
-	{
-		if (begin != null)
-		{
-			begin = (delegate*<void>*)DecodePointer(begin);
-			end = (delegate*<void>*)DecodePointer(end);
-			while (--end >= begin)
-			{
-				((delegate*<void>)DecodePointer(*end))();
-			}
-			Marshal.FreeHGlobal(new IntPtr(begin));
-		}
-	}
-
-	internal unsafe static void _app_exit_callback()
-	{
-		RunExitList(__onexitbegin_app_domain, __onexitend_app_domain);
-		__onexitbegin_app_domain = null;
-	}
-
-	internal unsafe static void _exit_callback()
-	{
-		RunExitList(hj, hn);
-		hj = null;
+		return ((planarConfig != 0) ? (((ulong)comp * height + y) * width) : ((ulong)y * width * comps + comp)) * bytes;
 	}
 }

@@ -5,7 +5,7 @@ using System.Runtime.ConstrainedExecution;
 using System.Runtime.InteropServices;
 using System.Security;
 using System.Threading;
-using b;
+using CrtImplementationDetails;
 using ojph;
 
 internal partial class Module1
@@ -60,7 +60,7 @@ internal partial class Module1
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern uint BitScanReverseA(uint p0);
+	internal static extern uint CountLeadingZerosA(uint p0);
 
 	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
@@ -116,15 +116,15 @@ internal partial class Module1
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-	internal static extern uint BitScanReverseB(uint p0);
+	internal static extern uint CountLeadingZerosB(uint p0);
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-	internal static extern uint BitScanReverseC(uint p0);
+	internal static extern uint CountLeadingZerosC(uint p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern uint BitScanReverseD(uint p0);
+	internal static extern uint CountLeadingZerosD(uint p0);
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
@@ -164,7 +164,7 @@ internal partial class Module1
 	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern point* GetImageSize(param_siz* p0, point* p1);
+	internal unsafe static extern point* GetImageExtent(param_siz* p0, point* p1);
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
@@ -200,7 +200,7 @@ internal partial class Module1
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern line_buf* PullLine(codestream* p0, line_buf* p1, uint* p2);
+	internal unsafe static extern line_buf* ExchangeLine(codestream* p0, line_buf* p1, uint* p2);
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
@@ -220,7 +220,7 @@ internal partial class Module1
 	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern line_buf* PushLine(codestream* p0, uint* p1);
+	internal unsafe static extern line_buf* PullLine(codestream* p0, uint* p1);
 
 	[SuppressUnmanagedCodeSecurity]
 	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
@@ -244,17 +244,17 @@ internal partial class Module1
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-	internal static extern uint BitScanReverseE(uint p0);
+	internal static extern uint CountLeadingZerosE(uint p0);
 
 	[SuppressUnmanagedCodeSecurity]
 	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern void SetImageOffset(param_siz* p0, point p1);
+	internal unsafe static extern void SetImageExtent(param_siz* p0, point p1);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
-	internal unsafe static extern void SetComponentDepth(param_siz* p0, uint p1);
+	internal unsafe static extern void SetComponentCount(param_siz* p0, uint p1);
 
 	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
@@ -284,7 +284,7 @@ internal partial class Module1
 	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	internal unsafe static extern void WriteComments(codestream* p0, outfile_base* p1, comment_exchange* p2, uint p3);
+	internal unsafe static extern void WriteHeaders(codestream* p0, outfile_base* p1, comment_exchange* p2, uint p3);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
@@ -323,7 +323,7 @@ internal partial class Module1
 
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
-	internal static extern uint BitScanReverseF(uint p0);
+	internal static extern uint CountLeadingZerosF(uint p0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[DllImport("openjph", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
@@ -368,39 +368,39 @@ internal partial class Module1
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	internal static extern void __security_init_cookie();
 
-	internal static void InitBitScanA()
+	internal static void InitLogByteAlignmentA()
 	{
-		bc = 31u - BitScanReverseA(64u);
+		LogByteAlignmentA = 31u - CountLeadingZerosA(64u);
 	}
 
 	internal unsafe static void ReleaseImageOut(image_out_base* s)
 	{
 	}
 
-	internal static void InitBitScanB()
+	internal static void InitLogByteAlignmentB()
 	{
-		cr = 31u - BitScanReverseB(64u);
+		LogByteAlignmentB = 31u - CountLeadingZerosB(64u);
 	}
 
-	internal static void InitBitScanC()
+	internal static void InitLogByteAlignmentC()
 	{
-		ct = 31u - BitScanReverseC(64u);
+		LogByteAlignmentC = 31u - CountLeadingZerosC(64u);
 	}
 
-	internal static void InitBitScanD()
+	internal static void InitLogByteAlignmentD()
 	{
-		dh = 31u - BitScanReverseD(64u);
+		LogByteAlignmentD = 31u - CountLeadingZerosD(64u);
 	}
 
 	[UnmanagedCallersOnly(EntryPoint = "Decompress")]
 	internal unsafe static byte* Decompress(OpenJPHWrapper* wrapper, byte* compressedData, ulong dataSize, sbyte* photometricInterpretation, uint planarConfig, ulong* decompressedSize)
 	{
-		return jg(wrapper, compressedData, dataSize, photometricInterpretation, planarConfig, decompressedSize);
+		return Decode(wrapper, compressedData, dataSize, photometricInterpretation, planarConfig, decompressedSize);
 	}
 
-	internal static void InitBitScanE()
+	internal static void InitLogByteAlignmentE()
 	{
-		ez = 31u - BitScanReverseE(64u);
+		LogByteAlignmentE = 31u - CountLeadingZerosE(64u);
 	}
 
 	internal unsafe static void ReleaseImageIn(image_in_base* s)
@@ -410,12 +410,12 @@ internal partial class Module1
 	[UnmanagedCallersOnly(EntryPoint = "Compress")]
 	internal unsafe static byte* Compress(OpenJPHWrapper* wrapper, byte* uncompressedData, ulong dataSize, sbyte* photometricInterpretation, uint width, uint height, uint bitDepth, uint isSigned, uint planarConfig, ulong* compressedSize)
 	{
-		return jy(wrapper, uncompressedData, dataSize, photometricInterpretation, width, height, bitDepth, isSigned, planarConfig, compressedSize);
+		return Encode(wrapper, uncompressedData, dataSize, photometricInterpretation, width, height, bitDepth, isSigned, planarConfig, compressedSize);
 	}
 
-	internal static void InitBitScanF()
+	internal static void InitLogByteAlignmentF()
 	{
-		gg = 31u - BitScanReverseF(64u);
+		LogByteAlignmentF = 31u - CountLeadingZerosF(64u);
 	}
 
 	[UnmanagedCallersOnly(EntryPoint = "Create")]
@@ -441,7 +441,7 @@ internal partial class Module1
 
 	internal static void RegisterUnloadHandler(EventHandler handler)
 	{
-		b.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
+		CrtImplementationDetails.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -460,16 +460,15 @@ internal partial class Module1
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	[SecuritySafeCritical]
-	internal static bool ShouldSkipShutdown()
+	internal static bool NeedsInitialization()
 	{
-		int num = ((ki() && !gr) || (kj() && (!gx && __scrt_current_native_startup_state == __scrt_native_startup_state.__scrt_native_startup_state_uninitialized))) ? 1 : 0;
-		return (byte)num != 0;
+		return (HasPerProcess() && !InitializedPerProcess) || (HasNative() && !InitializedNative && __scrt_current_native_startup_state == __scrt_native_startup_state.__scrt_native_startup_state_uninitialized);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsProcessExiting()
 	{
-		return gp;
+		return ProcessExiting;
 	}
 
 	internal static void ResetUnloadRequested()
@@ -511,7 +510,7 @@ internal partial class Module1
 	internal unsafe static void InitAppDomainOrFail(LanguageSupport* s)
 	{
 		SetHandleTarget((OpaqueBlock8*)s, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-		km();
+		InitializeDefaultDomain();
 	}
 
 	[DebuggerStepThrough]
@@ -532,14 +531,14 @@ internal partial class Module1
 	internal unsafe static int RunExitCallbackAndReset(void* cookie)
 	{
 		_exit_callback();
-		gr = false;
-		if (gu)
+		InitializedPerProcess = false;
+		if (OwnsNativeStartup)
 		{
 			_cexit();
 			__scrt_current_native_startup_state = __scrt_native_startup_state.__scrt_native_startup_state_uninitialized;
-			gu = false;
+			OwnsNativeStartup = false;
 		}
-		gx = false;
+		InitializedNative = false;
 		return 0;
 	}
 
@@ -550,11 +549,11 @@ internal partial class Module1
 	{
 		if (UnloadRequested != 0 && Interlocked.Exchange(ref ShutdownFlag, 1) == 0)
 		{
-			bool num = Interlocked.Decrement(ref gs) == 0;
+			bool last = Interlocked.Decrement(ref LoadCount) == 0;
 			RunAppExitCallback();
-			if (num)
+			if (last)
 			{
-				ld();
+				UninitializeDefaultDomain();
 			}
 		}
 	}
@@ -566,11 +565,11 @@ internal partial class Module1
 	{
 		try
 		{
-			bool num = Interlocked.Decrement(ref gs) == 0;
+			bool last = Interlocked.Decrement(ref LoadCount) == 0;
 			RunAppExitCallback();
-			if (num)
+			if (last)
 			{
-				ld();
+				UninitializeDefaultDomain();
 			}
 		}
 		catch (Exception ex)
@@ -601,7 +600,7 @@ internal partial class Module1
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
 	internal unsafe static void InitLanguageSupport(LanguageSupport* s)
 	{
-		bool flag = false;
+		bool counted = false;
 		RuntimeHelpers.PrepareConstrainedRegions();
 		try
 		{
@@ -612,14 +611,14 @@ internal partial class Module1
 			}
 			finally
 			{
-				Interlocked.Increment(ref gs);
-				flag = true;
+				Interlocked.Increment(ref LoadCount);
+				counted = true;
 			}
-			la(s);
+			Initialize(s);
 		}
 		catch (Exception ex)
 		{
-			if (flag)
+			if (counted)
 			{
 				HandleUnloadFailure(s, ex);
 			}
@@ -627,7 +626,7 @@ internal partial class Module1
 		}
 		catch
 		{
-			if (flag)
+			if (counted)
 			{
 				HandleUnloadFailure(s, null);
 			}
@@ -687,7 +686,7 @@ internal partial class Module1
 	internal unsafe static void ResetHandleValue(object value)
 	{
 		HandleSlot = null;
-		lp(value);
+		EnterMonitor(value);
 	}
 
 	[SecurityCritical]
@@ -695,8 +694,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool HasHandleValue()
 	{
-		int num = ((lq() == null) ? 0 : 1);
-		return (byte)num != 0;
+		return GetHandleValue() != null;
 	}
 
 	[SecurityCritical]
@@ -718,7 +716,7 @@ internal partial class Module1
 		LockDepth--;
 		if (LockDepth == 0)
 		{
-			lr();
+			ExitMonitor();
 		}
 	}
 
@@ -742,13 +740,12 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static int _initatexit_m()
 	{
-		bool flag = true;
 		int result = 0;
-		if (TryAcquireLock() == flag)
+		if (TryAcquireLock())
 		{
-			hj = (delegate*<void>*)EncodePointer(Marshal.AllocHGlobal(256).ToPointer());
-			hn = hj;
-			hk = 32uL;
+			__onexitbegin_m = (delegate*<void>*)EncodePointer(Marshal.AllocHGlobal(256).ToPointer());
+			__onexitend_m = __onexitbegin_m;
+			__exit_list_size = 32uL;
 			result = 1;
 		}
 		return result;
@@ -758,8 +755,7 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static int _initatexit_app_domain()
 	{
-		bool flag = true;
-		if (TryAcquireLock() == flag)
+		if (TryAcquireLock())
 		{
 			__onexitbegin_app_domain = (delegate*<void>*)EncodePointer(Marshal.AllocHGlobal(256).ToPointer());
 			__onexitend_app_domain = __onexitbegin_app_domain;

@@ -74,7 +74,7 @@ internal class ModuleLoadExceptionHandlerException : ModuleLoadException
 	}
 }
 
-namespace b
+namespace CrtImplementationDetails
 {
 	internal class ModuleUninitializer
 	{

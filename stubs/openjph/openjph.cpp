@@ -46,18 +46,18 @@ param_cod* GetCodingParams(codestream* c, param_cod* r) { return new (r) param_c
 void SetPlanarMode(codestream* c, bool planar) { c->set_planar(planar); }
 
 // OpenJPH 0.9's write_headers() takes no comments.
-void WriteComments(codestream* c, outfile_base* f, void*, ui32) { GUARD(c->write_headers(f), return) }
+void WriteHeaders(codestream* c, outfile_base* f, void*, ui32) { GUARD(c->write_headers(f), return) }
 void ReadHeaderFrom(codestream* c, infile_base* f) { GUARD(c->read_headers(f), return) }
 void StartCodestream(codestream* c) { GUARD(c->create(), return) }
-line_buf* PullLine(codestream* c, line_buf* line, ui32* next) { GUARD(return c->exchange(line, *next), return nullptr) }
-line_buf* PushLine(codestream* c, ui32* comp) { GUARD(return c->pull(*comp), return nullptr) }
+line_buf* ExchangeLine(codestream* c, line_buf* line, ui32* next) { GUARD(return c->exchange(line, *next), return nullptr) }
+line_buf* PullLine(codestream* c, ui32* comp) { GUARD(return c->pull(*comp), return nullptr) }
 void FlushCodestream(codestream* c) { GUARD(c->flush(), return) }
 void FinishCodestream(codestream* c) { GUARD(c->close(), return) }
 
-void SetImageOffset(param_siz* s, point p) { s->set_image_extent(p); }
-void SetComponentDepth(param_siz* s, ui32 n) { s->set_num_components(n); }
+void SetImageExtent(param_siz* s, point p) { s->set_image_extent(p); }
+void SetComponentCount(param_siz* s, ui32 n) { s->set_num_components(n); }
 void SetComponentSubsampling(param_siz* s, ui32 c, point* d, ui32 depth, bool sgn) { s->set_component(c, *d, depth, sgn); }
-point* GetImageSize(param_siz* s, point* r) { *r = s->get_image_extent(); return r; }
+point* GetImageExtent(param_siz* s, point* r) { *r = s->get_image_extent(); return r; }
 point* GetImageOffset(param_siz* s, point* r) { *r = s->get_image_offset(); return r; }
 ui32 GetComponentCount(param_siz* s) { return s->get_num_components(); }
 ui32 GetComponentDepth(param_siz* s, ui32 c) { return s->get_bit_depth(c); }
